@@ -225,6 +225,12 @@ namespace Newtonsoft.Json
 }
 namespace Newtonsoft.Json.Converters
 {
+	internal interface IXmlNode
+	{
+	}
+}
+namespace Newtonsoft.Json.Converters
+{
 	internal interface IXmlDeclaration : IXmlNode
 	{
 		string Version { get; }
