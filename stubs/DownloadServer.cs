@@ -21,12 +21,9 @@ while (true)
 {
     HttpListenerContext context = listener.GetContext();
     string[] path = context.Request.Url.AbsolutePath.Trim('/').Split('/');
+    bool get = context.Request.HttpMethod == "GET";
     byte[] body = Array.Empty<byte>();
-    if (context.Request.HttpMethod != "GET")
-    {
-        context.Response.StatusCode = 404;
-    }
-    else if (path is ["versions.json"])
+    if (get && path is ["versions.json"])
     {
         body = JsonSerializer.SerializeToUtf8Bytes(new
         {
@@ -34,7 +31,7 @@ while (true)
             channels = new { Stable = new { channel = "Stable", version, revision = "0" } }
         });
     }
-    else if (path is ["download", string archiveVersion, string folder, _])
+    else if (get && path is ["download", string archiveVersion, string folder, _])
     {
         body = Archive(archiveVersion, folder);
     }
