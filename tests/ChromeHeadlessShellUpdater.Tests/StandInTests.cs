@@ -67,6 +67,13 @@ namespace ChromeHeadlessShellUpdater.Tests
                 Assert.DoesNotContain("up to date", before);
                 Assert.Contains("Chrome version: " + First, after);
                 Assert.Contains("Your Headless Shell is up to date.", after);
+
+                // A shell that prints the word Chrome just before its version.
+                File.WriteAllText(Path.Combine(updater.Folder, "ChromeHeadlessShell", "Chrome.exe"), "#!/bin/sh\necho 'Chrome " + First + "'\n");
+                string plain = updater.Choose('1');
+
+                Assert.Contains("Chrome version: " + First, plain);
+                Assert.Contains("Your Headless Shell is up to date.", plain);
             }
         }
 
@@ -88,6 +95,23 @@ namespace ChromeHeadlessShellUpdater.Tests
                 Assert.Equal("Chrome Headless Shell " + Second, VersionOf(updater, "ChromeHeadlessShell"));
                 Assert.Equal("Chrome Headless Shell " + First, VersionOf(updater, "ChromeHeadlessShell_old"));
                 Assert.False(Directory.Exists(Path.Combine(updater.Folder, "ChromeHeadlessShell_new")));
+            }
+        }
+
+        [Fact]
+        public void UpdateFromAMissingArchiveFailsOnItsStatus()
+        {
+            Serve(First);
+            string missing = Path.Combine(Path.GetTempPath(), "updater-missing-archive.json");
+            File.WriteAllText(missing, File.ReadAllText(StringStore).Replace("8765/download", "8765/missing"));
+            using (UpdaterSession updater = new UpdaterSession(missing))
+            {
+                updater.Choose('2', "Do you want to continue?");
+                string shown = updater.Choose('Y');
+
+                Assert.Contains("404 (Not Found)", shown);
+                Assert.DoesNotContain("Extracting", shown);
+                Assert.Empty(Directory.GetDirectories(updater.Folder));
             }
         }
 

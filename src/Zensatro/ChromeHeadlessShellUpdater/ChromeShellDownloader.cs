@@ -111,8 +111,10 @@ namespace Zensatro.ChromeHeadlessShellUpdater
             using (HttpClient httpClient = new HttpClient())
             {
                 MemoryStream memoryStream = new MemoryStream();
-                Stream responseStream = await httpClient.GetStreamAsync(url);
-                await responseStream.CopyToAsync(memoryStream);
+                using (Stream responseStream = await httpClient.GetStreamAsync(url))
+                {
+                    await responseStream.CopyToAsync(memoryStream);
+                }
                 memoryStream.Position = 0;
                 return memoryStream;
             }
@@ -133,6 +135,7 @@ namespace Zensatro.ChromeHeadlessShellUpdater
                     HttpCompletionOption.ResponseHeadersRead
                 ))
                 {
+                    response.EnsureSuccessStatusCode();
                     long? contentLength = response.Content.Headers.ContentLength;
                     using (Stream responseStream = await response.Content.ReadAsStreamAsync())
                     {

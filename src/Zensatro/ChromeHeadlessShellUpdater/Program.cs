@@ -471,7 +471,7 @@ internal class Program
 		{
 			if (File.Exists(path: chromeExePath))
 			{
-				Process? process = Process.Start(startInfo: new ProcessStartInfo
+				using Process? process = Process.Start(startInfo: new ProcessStartInfo
 				{
 					FileName = chromeExePath,
 					Arguments = "--version",
@@ -491,7 +491,7 @@ internal class Program
 
 					match = regex.Match(input: output);
 
-					if (match.Success) return match.Value;
+					if (match.Success) return match.Groups[2].Value;
 				}
 
 				process.WaitForExit();
