@@ -7,7 +7,7 @@ namespace ChromeHeadlessShellUpdater.Tests
 {
     /// <summary>
     /// Display, update and rollback against the stand-in feed and archive server on port 8765, with
-    /// STRINGSTORE set to stubs/StringStore.json.
+    /// STRINGSTORE set to stubs/StringStore.json, or to a copy of it with another archive address.
     /// </summary>
     public class StandInTests : IDisposable
     {
