@@ -382,8 +382,7 @@ internal class Program
 			String? latest = LatestVersion;
 
 			Console.WriteLine();
-			const String tempSz = "Downloading ChromeHeadless Version " + "00000000000000000000000000000000";
-			Console.WriteLine(value: tempSz);
+			Console.WriteLine(value: "Downloading ChromeHeadless Version " + "00000000000000000000000000000000");
 
 			Action<Single> printProgress = delegate(Single s)
 			{
@@ -419,8 +418,8 @@ internal class Program
 
 			String extractPath = Path.Combine(path1: UpdatePath, path2: "chrome-headless-shell-" + ChromeShellDownloader.Folder());
 			File.Move(
-				sourceFileName: Path.Combine(path1: extractPath, path2: "chrome-headless-shell.exe"),
-				destFileName: Path.Combine(path1: extractPath, path2: "Chrome.exe"));
+				sourceFileName: Path.Combine(path1: extractPath, path2: SHELL_NAME),
+				destFileName: Path.Combine(path1: extractPath, path2: CHROME_NAME));
 
 			if (HaveActiveVersion)
 			{
