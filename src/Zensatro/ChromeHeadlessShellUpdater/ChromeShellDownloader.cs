@@ -156,7 +156,7 @@ namespace Zensatro.ChromeHeadlessShellUpdater
                                 totalRead += bytes;
                                 // The fraction runs from 0 to 1. For example, 4096 bytes read of
                                 // an 8192-byte body reports 0.5.
-                                progress?.Report((float)totalRead / (float)contentLength.Value);
+                                progress?.Report((float)totalRead / contentLength.Value);
                             }
                             // Reports completion even if the byte count ended short of or past the
                             // header's length.
